@@ -38,9 +38,9 @@ public class MusicController : MonoBehaviour
             if ( current.attachedSceneName != currentSceneName)
             {
                 current.DestroyBecauseSceneChanged();
+                current = null;
             }
-
-            if (current.attachedSceneName == currentSceneName)
+            else if (current.attachedSceneName == currentSceneName)
             {
                 // Returns before subscribing, so OnDestroy sees subscribed false and does not
                 // unsubscribe.
@@ -48,15 +48,13 @@ public class MusicController : MonoBehaviour
                 return;
             }
         }
-        else
+
+        if (current == null)
         {
-            if (current == null)
-            {
-                current = this;
-                attachedSceneName = currentSceneName;
-            
-                DontDestroyOnLoad(gameObject);
-            }
+            current = this;
+            attachedSceneName = currentSceneName;
+        
+            DontDestroyOnLoad(gameObject);
         }
 
         // The handler is static and would outlive this object, so OnDestroy removes it.

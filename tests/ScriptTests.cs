@@ -136,6 +136,10 @@ public class ScriptTests
     [Fact]
     public void OneControllerLivesUntilAnotherSceneLoads()
     {
+        // In the engine a new scene's objects wake before the old controller hears of the change.
+        MusicController third = null;
+        Action<Scene, Scene> wake = (old, scene) => { if (scene.name == "Three") third = ExampleScene.Build(120, 20); };
+        SceneManager.activeSceneChanged += wake;
         MusicController first = Load("One");
         Assert.True(ExampleScene.Build(120, 20) == null);
         Assert.Same(first, MusicController.current);
@@ -146,6 +150,13 @@ public class ScriptTests
         MusicController next = Load("Two");
         Assert.True(first == null);
         Assert.Same(next, MusicController.current);
+
+        SceneManager.LoadScene("Three");
+        SceneManager.activeSceneChanged -= wake;
+        Assert.True(next == null);
+        Assert.Same(third, MusicController.current);
+        SceneManager.LoadScene("Three");
+        Assert.False(third == null);
     }
 
     [Fact]
