@@ -147,28 +147,28 @@ public class Drummer : MonoBehaviour
         // The float casts lose precision as dspTime grows, so this value is only approximate.
         currentSampleTime = Mathf.InverseLerp((float)prevClipStartTime, (float)nextClipStartTime, (float)dspTime);
 
-        bool sampletSetHasChanged = false;
+        bool sampleSetHasChanged = false;
         // An intensity change moves the next start to about one beat ahead, unless a clip is
         // already scheduled.
         if (GetClosestIntensitySampleSet(intensity) != currentSampleSet && !nextClipScheduled)
         {
             nextClipStartTime = RoundToNearest(AudioSettings.dspTime + beatDuration, beatDuration);
-            sampletSetHasChanged = true;
+            sampleSetHasChanged = true;
         }
         
         if (!nextClipScheduled)
         {
             double beforeEndThreshold = beatDuration * 2;
             // A clip is scheduled two beats before its start so PlayScheduled has lead time.
-            bool newClipScheduleThrehold = dspTime >= nextClipStartTime - beforeEndThreshold;
+            bool newClipScheduleThreshold = dspTime >= nextClipStartTime - beforeEndThreshold;
             
-            if (sampletSetHasChanged)
+            if (sampleSetHasChanged)
             {
-                newClipScheduleThrehold = true;
-                sampletSetHasChanged = false;
+                newClipScheduleThreshold = true;
+                sampleSetHasChanged = false;
             }
             
-            if (newClipScheduleThrehold)
+            if (newClipScheduleThreshold)
             {
                 ScheduleNextClip(source1, nextClipStartTime);
                 nextClipScheduled = true;
