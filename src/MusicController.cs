@@ -99,10 +99,10 @@ public class MusicController : MonoBehaviour
         }
     }
     
-    void ActiveSceneChanged( Scene arg0, Scene arg1 )
+    void ActiveSceneChanged( Scene oldScene, Scene newScene )
     {
         // Loading the attached scene again keeps this object; any other scene destroys it.
-        if (arg1.name != attachedSceneName)
+        if (newScene.name != attachedSceneName)
         {
             DestroyBecauseSceneChanged();
         }
