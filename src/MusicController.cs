@@ -40,7 +40,7 @@ public class MusicController : MonoBehaviour
                 current.DestroyBecauseSceneChanged();
                 current = null;
             }
-            else if (current.attachedSceneName == currentSceneName)
+            else
             {
                 // Returns before subscribing, so OnDestroy sees subscribed false and does not
                 // unsubscribe.
@@ -76,7 +76,7 @@ public class MusicController : MonoBehaviour
     {
         if (thing)
         {
-            thing.gameObject.SetActive(true);
+            thing.SetActive(true);
         }
     }
     

@@ -64,7 +64,6 @@ namespace UnityEngine
         internal bool kept;
 
         public Transform transform { get; }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get; private set; } = true;
 
         public GameObject(string name)
